@@ -84,6 +84,7 @@ namespace AlteRen
       System.Collections.Specialized.ListDictionary replacements = new System.Collections.Specialized.ListDictionary();
       replacements.Add("<%Title%>", instance.ReportTitleField.Text);
       replacements.Add("<%UserEmail%>", instance.EmailField.Text);
+      replacements.Add("<%More%>", instance.MoreField.Text);
       replacements.Add("<%Message%>", "An error occured on Windows. Here is some information about it to fix.\nUser defines if he or she wants to include the screenshot.\nXML info is included by default.");
       // The template text replaces each key in replacements, such as "<%Title%>", with the field
       // value when the message is created.
