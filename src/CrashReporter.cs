@@ -63,8 +63,9 @@ namespace AlteRen
     }
 
     /// <summary>
-    /// Each attachment is optional. A missing report or log shows a notice but the mail is still
-    /// sent without it. The window is always closed at the end, even when sending fails.
+    /// Each attachment is optional. A missing report, log or requested screenshot shows a notice
+    /// but the mail is still sent without it. The window is always closed at the end, even when
+    /// sending fails.
     /// </summary>
     public void ConfirmAndSend()
     {
@@ -140,6 +141,7 @@ namespace AlteRen
         }
         catch
         {
+          MessageBox.Show("Screenshot does not exist!\nIt is not sent!", "Ooops", MessageBoxButton.OK, MessageBoxImage.Information);
         }
       }
 
@@ -154,6 +156,9 @@ namespace AlteRen
         MessageBox.Show("Something realy bad happened! \t\n" + ex.ToString(), "Error!", MessageBoxButton.OK, MessageBoxImage.Error);
       }
 
+      // Disposing the message also disposes its attachments, which releases the attached files.
+      message.Dispose();
+      client.Dispose();
       instance.Close();
     }
   }
