@@ -82,18 +82,18 @@ namespace AlteRen
       msg.IsBodyHtml = true;
       msg.Subject = "Crash Report";
 
-      System.Collections.Specialized.ListDictionary replacements = new System.Collections.Specialized.ListDictionary();
+      ListDictionary replacements = new ListDictionary();
       replacements.Add("<%Title%>", instance.ReportTitleField.Text);
       replacements.Add("<%UserEmail%>", instance.EmailField.Text);
       replacements.Add("<%More%>", instance.MoreField.Text);
       replacements.Add("<%Message%>", "An error occured on Windows. Here is some information about it to fix.\nUser defines if he or she wants to include the screenshot.\nXML info is included by default.");
       // The template text replaces each key in replacements, such as "<%Title%>", with the field
       // value when the message is created.
-      string body = @Properties.Resources.email;
+      string body = Properties.Resources.email;
 
       // MailDefinition needs an owner control to resolve paths, so a throwaway Control is passed
       // in.
-      MailMessage message = msg.CreateMailMessage("crash.reports@mail.example", replacements, body, new System.Web.UI.Control());
+      MailMessage message = msg.CreateMailMessage("crash.reports@mail.example", replacements, body, new Control());
 
       // Adding attachtment
       try
