@@ -77,10 +77,10 @@ namespace AlteRen
       client.Credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
       client.Host = "smtp.sendgrid.net";
 
-      MailDefinition msg = new MailDefinition();
-      msg.From = "support@reporter.example";
-      msg.IsBodyHtml = true;
-      msg.Subject = "Crash Report";
+      MailDefinition mailDefinition = new MailDefinition();
+      mailDefinition.From = "support@reporter.example";
+      mailDefinition.IsBodyHtml = true;
+      mailDefinition.Subject = "Crash Report";
 
       ListDictionary replacements = new ListDictionary();
       replacements.Add("<%Title%>", instance.ReportTitleField.Text);
@@ -93,17 +93,17 @@ namespace AlteRen
 
       // MailDefinition needs an owner control to resolve paths, so a throwaway Control is passed
       // in.
-      MailMessage message = msg.CreateMailMessage("crash.reports@mail.example", replacements, body, new Control());
+      MailMessage message = mailDefinition.CreateMailMessage("crash.reports@mail.example", replacements, body, new Control());
 
-      // Adding attachtment
+      // Adding attachments
       try
       {
         Attachment reportFile = new Attachment(reportPath, "text/xml");
-        ContentDisposition file = reportFile.ContentDisposition;
-        file.FileName = "report";
-        file.CreationDate = File.GetCreationTime(reportPath);
-        file.ModificationDate = File.GetLastWriteTime(reportPath);
-        file.ReadDate = File.GetLastAccessTime(reportPath);
+        ContentDisposition disposition = reportFile.ContentDisposition;
+        disposition.FileName = "report";
+        disposition.CreationDate = File.GetCreationTime(reportPath);
+        disposition.ModificationDate = File.GetLastWriteTime(reportPath);
+        disposition.ReadDate = File.GetLastAccessTime(reportPath);
         message.Attachments.Add(reportFile);
       }
       catch
@@ -114,11 +114,11 @@ namespace AlteRen
       try
       {
         Attachment logFile = new Attachment(outputPath, "text/plain");
-        ContentDisposition file = logFile.ContentDisposition;
-        file.FileName = "loggs";
-        file.CreationDate = File.GetCreationTime(outputPath);
-        file.ModificationDate = File.GetLastWriteTime(outputPath);
-        file.ReadDate = File.GetLastAccessTime(outputPath);
+        ContentDisposition disposition = logFile.ContentDisposition;
+        disposition.FileName = "loggs";
+        disposition.CreationDate = File.GetCreationTime(outputPath);
+        disposition.ModificationDate = File.GetLastWriteTime(outputPath);
+        disposition.ReadDate = File.GetLastAccessTime(outputPath);
         message.Attachments.Add(logFile);
       }
       catch
@@ -132,11 +132,11 @@ namespace AlteRen
         try
         {
           Attachment screenFile = new Attachment(screenPath, "image/png");
-          ContentDisposition file = screenFile.ContentDisposition;
-          file.FileName = "screenshot";
-          file.CreationDate = File.GetCreationTime(screenPath);
-          file.ModificationDate = File.GetLastWriteTime(screenPath);
-          file.ReadDate = File.GetLastAccessTime(screenPath);
+          ContentDisposition disposition = screenFile.ContentDisposition;
+          disposition.FileName = "screenshot";
+          disposition.CreationDate = File.GetCreationTime(screenPath);
+          disposition.ModificationDate = File.GetLastWriteTime(screenPath);
+          disposition.ReadDate = File.GetLastAccessTime(screenPath);
           message.Attachments.Add(screenFile);
         }
         catch
